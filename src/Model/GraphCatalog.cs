@@ -1,7 +1,6 @@
 namespace PelraNor.Model;
 
 using System.Collections.Immutable;
-using LorrovexWire;
 
 /// <summary>
 /// Full ordinal catalog for a graph session (required for slab v2 label/edge rows).

@@ -1,7 +1,5 @@
 namespace PelraNor.Schema;
 
-using System.Collections.Immutable;
-
 public enum GraphIndexSortDirection : byte
 {
     /// <summary>

@@ -3,7 +3,6 @@ namespace PelraNor.Schema;
 using System.Collections.Immutable;
 using PelraNor.Abstractions;
 using Robotico.Result;
-using Robotico.Result.Errors;
 using LorrovexWire;
 
 /// <summary>
@@ -332,7 +331,7 @@ public sealed class GraphSchemaRegistry
                             $"Index ordinal {sortField.FieldOrdinal} out of range on '{schemaName}'."));
                 }
 
-                var wireType = propertyType.Fields[(int)sortField.FieldOrdinal].WireType;
+                var wireType = propertyType.Fields[sortField.FieldOrdinal].WireType;
                 // A wire type missing from the catalog counts as ineligible, the same as one that
                 // lacks secondary-index key support.
                 if (!LorrovexWireTypeCatalog.TryGet(wireType, out var info) ||

@@ -1,5 +1,4 @@
 using Robotico.Result;
-using Robotico.Result.Errors;
 
 namespace PelraNor.Topology;
 
