@@ -1,3 +1,4 @@
+using System.Collections.Immutable;
 using LorrovexWire;
 
 namespace PelraNor.Schema;
@@ -6,7 +7,7 @@ internal static class GraphCompositeIndexSeek
 {
     internal static GraphIndexSeekSpec BuildSpec(
         GraphLabelPropertySchema labelSchema,
-        System.Collections.Generic.IReadOnlyList<(ushort FieldOrdinal, LorrovexCellValue Value)> predicates
+        IReadOnlyList<(ushort FieldOrdinal, LorrovexCellValue Value)> predicates
     )
     {
         ArgumentNullException.ThrowIfNull(labelSchema);
@@ -16,13 +17,13 @@ internal static class GraphCompositeIndexSeek
         if (predicates.Count == 0)
         {
             return new GraphIndexSeekSpec(
-                System.Collections.Immutable.ImmutableArray<GraphIndexEqualityBinding>.Empty,
+                ImmutableArray<GraphIndexEqualityBinding>.Empty,
                 null,
                 null
             );
         }
 
-        var byOrdinal = new System.Collections.Generic.Dictionary<ushort, LorrovexCellValue>();
+        var byOrdinal = new Dictionary<ushort, LorrovexCellValue>();
         foreach (var (fieldOrdinal, value) in predicates)
         {
             // A repeated ordinal keeps its last value.
@@ -60,7 +61,7 @@ internal static class GraphCompositeIndexSeek
                 continue;
             }
 
-            var indexFields = new System.Collections.Generic.HashSet<ushort>();
+            var indexFields = new HashSet<ushort>();
             for (var i = 0; i < prefix; i++)
             {
                 indexFields.Add(index.Fields[i].FieldOrdinal);
@@ -81,7 +82,7 @@ internal static class GraphCompositeIndexSeek
 
         if (best is not null)
         {
-            var bindings = System.Collections.Immutable.ImmutableArray.CreateBuilder<GraphIndexEqualityBinding>(bestPrefix);
+            var bindings = ImmutableArray.CreateBuilder<GraphIndexEqualityBinding>(bestPrefix);
             for (var i = 0; i < bestPrefix; i++)
             {
                 // Bindings follow index field order, not predicate order.
@@ -93,7 +94,7 @@ internal static class GraphCompositeIndexSeek
         }
 
         // With no covering index the predicates are passed through as given, duplicates included.
-        var fallback = System.Collections.Immutable.ImmutableArray.CreateBuilder<GraphIndexEqualityBinding>(
+        var fallback = ImmutableArray.CreateBuilder<GraphIndexEqualityBinding>(
             predicates.Count
         );
         foreach (var (fieldOrdinal, value) in predicates)

@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace PelraNor.Topology;
 
 /// <summary>Logical partition index (0-based) for graph sharding.</summary>
@@ -20,7 +22,7 @@ public readonly struct GraphPartitionId : IEquatable<GraphPartitionId>
     /// <summary>
     /// Invariant culture keeps the text form the same on every host locale.
     /// </summary>
-    public override string ToString() => Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+    public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
 
     public static bool operator ==(GraphPartitionId left, GraphPartitionId right) => left.Equals(right);
 

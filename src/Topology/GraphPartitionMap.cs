@@ -1,3 +1,5 @@
+using System.Collections.Immutable;
+using System.Runtime.InteropServices;
 using Robotico.Result;
 
 namespace PelraNor.Topology;
@@ -23,9 +25,9 @@ public sealed class GraphPartitionMap
     private GraphPartitionMap(
         int partitionCount,
         GraphNodeId localNodeId,
-        System.Collections.Immutable.ImmutableArray<GraphNodeId> nodeIds,
-        System.Collections.Immutable.ImmutableArray<GraphPartitionReplica> replicas,
-        System.Collections.Immutable.ImmutableArray<GraphPartitionId> localPartitionIds,
+        ImmutableArray<GraphNodeId> nodeIds,
+        ImmutableArray<GraphPartitionReplica> replicas,
+        ImmutableArray<GraphPartitionId> localPartitionIds,
         int replicationFactor
     )
     {
@@ -41,16 +43,16 @@ public sealed class GraphPartitionMap
 
     public GraphNodeId LocalNodeId { get; }
 
-    public System.Collections.Immutable.ImmutableArray<GraphNodeId> NodeIds { get; }
+    public ImmutableArray<GraphNodeId> NodeIds { get; }
 
     /// <summary>All partition → node assignments (primary first per partition).</summary>
-    public System.Collections.Immutable.ImmutableArray<GraphPartitionReplica> Replicas { get; }
+    public ImmutableArray<GraphPartitionReplica> Replicas { get; }
 
     /// <summary>
     /// <para>Partitions for which the local node is a member (primary or replica).</para>
     /// <para>Single-node maps use <c>replicationFactor == 1</c>, so this list covers all partitions.</para>
     /// </summary>
-    public System.Collections.Immutable.ImmutableArray<GraphPartitionId> LocalPartitionIds { get; }
+    public ImmutableArray<GraphPartitionId> LocalPartitionIds { get; }
 
     /// <summary>Configured fan-out per partition (1 = primary-only).</summary>
     public int ReplicationFactor { get; }
@@ -65,11 +67,11 @@ public sealed class GraphPartitionMap
         return new GraphPartitionMap(
             1,
             n,
-            System.Runtime.InteropServices.ImmutableCollectionsMarshal.AsImmutableArray(new[] { n }),
-            System.Runtime.InteropServices.ImmutableCollectionsMarshal.AsImmutableArray(
+            ImmutableCollectionsMarshal.AsImmutableArray(new[] { n }),
+            ImmutableCollectionsMarshal.AsImmutableArray(
                 new[] { new GraphPartitionReplica(p, n, true) }
             ),
-            System.Runtime.InteropServices.ImmutableCollectionsMarshal.AsImmutableArray(new[] { p }),
+            ImmutableCollectionsMarshal.AsImmutableArray(new[] { p }),
             1
         );
     }
@@ -101,10 +103,10 @@ public sealed class GraphPartitionMap
     /// For <c>replicationFactor &gt; 1</c>, the map may list replicas on other <c>NodeIds</c> while
     /// <see cref="LocalPartitionIds" /> only includes partitions where the local node is assigned (leader or a replica).
     /// </remarks>
-    /// <exception cref="System.ArgumentNullException"><paramref name="nodeIds" /> is null.</exception>
+    /// <exception cref="ArgumentNullException"><paramref name="nodeIds" /> is null.</exception>
     public static Result<GraphPartitionMap> TryCreateMultiNode(
         int partitionCount,
-        System.Collections.Generic.IReadOnlyList<string> nodeIds,
+        IReadOnlyList<string> nodeIds,
         int replicationFactor,
         string localNodeId
     )
@@ -156,10 +158,10 @@ public sealed class GraphPartitionMap
 
         // Capacity is exact (at most 256 * 7), which MoveToImmutable needs.
         var replicasBuilder =
-            System.Collections.Immutable.ImmutableArray.CreateBuilder<GraphPartitionReplica>(
+            ImmutableArray.CreateBuilder<GraphPartitionReplica>(
                 partitionCount * replicationFactor
             );
-        var localSet = new System.Collections.Generic.HashSet<uint>();
+        var localSet = new HashSet<uint>();
 
         for (var pi = 0; pi < partitionCount; pi++)
         {
@@ -178,7 +180,7 @@ public sealed class GraphPartitionMap
             }
         }
 
-        var localPartitionBuilder = System.Collections.Immutable.ImmutableArray.CreateBuilder<GraphPartitionId>(
+        var localPartitionBuilder = ImmutableArray.CreateBuilder<GraphPartitionId>(
             localSet.Count
         );
         // Sorted ascending so the local partition list is the same for the same inputs.
@@ -209,7 +211,7 @@ public sealed class GraphPartitionMap
     /// </para>
     /// </summary>
     public static Result<GraphPartitionMap> TryCreateFromReplicas(
-        System.Collections.Generic.IReadOnlyList<GraphPartitionReplica> replicas,
+        IReadOnlyList<GraphPartitionReplica> replicas,
         string localNodeId,
         int replicationFactor
     )
@@ -252,10 +254,10 @@ public sealed class GraphPartitionMap
         // Unlike the other paths, this id is not checked against a node list, so membership is
         // checked after the loop.
         var localNode = new GraphNodeId(localNodeId.Trim());
-        var countByPartition = new System.Collections.Generic.Dictionary<uint, int>();
-        var leaderCountByPartition = new System.Collections.Generic.Dictionary<uint, int>();
-        var nodeSet = new System.Collections.Generic.HashSet<string>(StringComparer.Ordinal);
-        var localPartitionSet = new System.Collections.Generic.HashSet<uint>();
+        var countByPartition = new Dictionary<uint, int>();
+        var leaderCountByPartition = new Dictionary<uint, int>();
+        var nodeSet = new HashSet<string>(StringComparer.Ordinal);
+        var localPartitionSet = new HashSet<uint>();
 
         foreach (var replica in replicas)
         {
@@ -305,7 +307,7 @@ public sealed class GraphPartitionMap
         }
 
         var nodeBuilder =
-            System.Collections.Immutable.ImmutableArray.CreateBuilder<GraphNodeId>(nodeSet.Count);
+            ImmutableArray.CreateBuilder<GraphNodeId>(nodeSet.Count);
         // NodeIds are rebuilt from the rows and sorted ordinally, so a node that holds no replica
         // drops out of the topology.
         foreach (var n in nodeSet.OrderBy(n => n, StringComparer.Ordinal))
@@ -313,7 +315,7 @@ public sealed class GraphPartitionMap
             nodeBuilder.Add(new GraphNodeId(n));
         }
 
-        var localPartitionBuilder = System.Collections.Immutable.ImmutableArray.CreateBuilder<GraphPartitionId>(
+        var localPartitionBuilder = ImmutableArray.CreateBuilder<GraphPartitionId>(
             localPartitionSet.Count
         );
         foreach (var p in localPartitionSet.OrderBy(x => x))
@@ -327,7 +329,7 @@ public sealed class GraphPartitionMap
                 impliedPartitions,
                 localNode,
                 nodeBuilder.MoveToImmutable(),
-                System.Runtime.InteropServices.ImmutableCollectionsMarshal.AsImmutableArray(
+                ImmutableCollectionsMarshal.AsImmutableArray(
                     replicas.ToArray()
                 ),
                 localPartitionBuilder.MoveToImmutable(),
@@ -378,20 +380,20 @@ public sealed class GraphPartitionMap
         );
     }
 
-    public Result<System.Collections.Immutable.ImmutableArray<GraphPartitionReplica>> TryGetReplicas(
+    public Result<ImmutableArray<GraphPartitionReplica>> TryGetReplicas(
         GraphPartitionId partitionId
     )
     {
         if (partitionId.Value >= (uint)PartitionCount)
         {
-            return Result.Error<System.Collections.Immutable.ImmutableArray<GraphPartitionReplica>>(
+            return Result.Error<ImmutableArray<GraphPartitionReplica>>(
                 GraphErrors.Partition($"Unknown partition id {partitionId.Value}.")
             );
         }
 
         // The capacity is only a hint, so ToImmutable-style copying is not needed; MoveToImmutable
         // needs the count to equal ReplicationFactor, which a valid map gives.
-        var builder = System.Collections.Immutable.ImmutableArray.CreateBuilder<GraphPartitionReplica>(ReplicationFactor);
+        var builder = ImmutableArray.CreateBuilder<GraphPartitionReplica>(ReplicationFactor);
         foreach (var replica in Replicas)
         {
             if (replica.PartitionId == partitionId)
@@ -402,7 +404,7 @@ public sealed class GraphPartitionMap
 
         if (builder.Count == 0)
         {
-            return Result.Error<System.Collections.Immutable.ImmutableArray<GraphPartitionReplica>>(
+            return Result.Error<ImmutableArray<GraphPartitionReplica>>(
                 GraphErrors.Partition($"No replicas configured for partition {partitionId.Value}.")
             );
         }
@@ -410,31 +412,31 @@ public sealed class GraphPartitionMap
         return Result.Success(builder.MoveToImmutable());
     }
 
-    private static Result<System.Collections.Immutable.ImmutableArray<GraphNodeId>> TryNormalizeNodeIds(
-        System.Collections.Generic.IReadOnlyList<string> nodeIds
+    private static Result<ImmutableArray<GraphNodeId>> TryNormalizeNodeIds(
+        IReadOnlyList<string> nodeIds
     )
     {
         if (nodeIds.Count == 0)
         {
-            return Result.Error<System.Collections.Immutable.ImmutableArray<GraphNodeId>>(
+            return Result.Error<ImmutableArray<GraphNodeId>>(
                 GraphErrors.Cluster("At least one node id is required.")
             );
         }
 
         if (nodeIds.Count > MaxNodeCount)
         {
-            return Result.Error<System.Collections.Immutable.ImmutableArray<GraphNodeId>>(
+            return Result.Error<ImmutableArray<GraphNodeId>>(
                 GraphErrors.Cluster($"NodeIds.Count must be <= {MaxNodeCount}.")
             );
         }
 
-        var builder = System.Collections.Immutable.ImmutableArray.CreateBuilder<GraphNodeId>(nodeIds.Count);
-        var seen = new System.Collections.Generic.HashSet<string>(StringComparer.Ordinal);
+        var builder = ImmutableArray.CreateBuilder<GraphNodeId>(nodeIds.Count);
+        var seen = new HashSet<string>(StringComparer.Ordinal);
         foreach (var raw in nodeIds)
         {
             if (string.IsNullOrWhiteSpace(raw))
             {
-                return Result.Error<System.Collections.Immutable.ImmutableArray<GraphNodeId>>(
+                return Result.Error<ImmutableArray<GraphNodeId>>(
                     GraphErrors.Cluster("Node ids must be non-blank.")
                 );
             }
@@ -443,7 +445,7 @@ public sealed class GraphPartitionMap
             // Duplicates are checked after trimming, so "a" and " a" count as the same node.
             if (!seen.Add(trimmed))
             {
-                return Result.Error<System.Collections.Immutable.ImmutableArray<GraphNodeId>>(
+                return Result.Error<ImmutableArray<GraphNodeId>>(
                     GraphErrors.Cluster("Node ids must be distinct.")
                 );
             }

@@ -1,3 +1,4 @@
+using System.Collections.Immutable;
 using Robotico.Result;
 
 namespace PelraNor.Topology;
@@ -23,7 +24,7 @@ public static class GraphPartitionRebalance
     public static Result<GraphPartitionMap> TryMovePartitionReplicas(
         GraphPartitionMap map,
         GraphPartitionId partitionId,
-        System.Collections.Generic.IReadOnlyList<string> newReplicaNodeIds
+        IReadOnlyList<string> newReplicaNodeIds
     )
     {
         ArgumentNullException.ThrowIfNull(map);
@@ -45,14 +46,14 @@ public static class GraphPartitionRebalance
             ));
         }
 
-        var topoNodes = new System.Collections.Generic.HashSet<string>(StringComparer.Ordinal);
+        var topoNodes = new HashSet<string>(StringComparer.Ordinal);
         foreach (var n in map.NodeIds)
         {
             topoNodes.Add(n.Value);
         }
 
-        var replicaSet = new System.Collections.Generic.HashSet<string>(StringComparer.Ordinal);
-        var ordered = new System.Collections.Generic.List<GraphNodeId>(map.ReplicationFactor);
+        var replicaSet = new HashSet<string>(StringComparer.Ordinal);
+        var ordered = new List<GraphNodeId>(map.ReplicationFactor);
         foreach (var raw in newReplicaNodeIds)
         {
             if (string.IsNullOrWhiteSpace(raw))
@@ -81,7 +82,7 @@ public static class GraphPartitionRebalance
             ordered.Add(new GraphNodeId(trimmed));
         }
 
-        var mergedBuilder = System.Collections.Immutable.ImmutableArray.CreateBuilder<GraphPartitionReplica>(
+        var mergedBuilder = ImmutableArray.CreateBuilder<GraphPartitionReplica>(
             map.Replicas.Length
         );
         // Other partitions keep their rows and order; the moved partition's rows go to the end.
@@ -141,7 +142,7 @@ public static class GraphPartitionRebalance
 
         var sawFrom = false;
         var isLeaderFrom = false;
-        var nextNodes = new System.Collections.Generic.List<string>(replicas.Length);
+        var nextNodes = new List<string>(replicas.Length);
         // Holds the current leader when it is not the node being swapped out.
         GraphNodeId? firstLeftover = null;
 
