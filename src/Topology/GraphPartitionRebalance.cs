@@ -141,17 +141,17 @@ public static class GraphPartitionRebalance
         }
 
         var sawFrom = false;
-        var isLeaderFrom = false;
+        var fromWasLeader = false;
         var nextNodes = new List<string>(replicas.Length);
         // Holds the current leader when it is not the node being swapped out.
-        GraphNodeId? firstLeftover = null;
+        GraphNodeId? remainingLeader = null;
 
         foreach (var row in replicas)
         {
             if (row.NodeId.Value == from)
             {
                 sawFrom = true;
-                isLeaderFrom = row.IsLeader;
+                fromWasLeader = row.IsLeader;
                 nextNodes.Add(to);
                 continue;
             }
@@ -159,7 +159,7 @@ public static class GraphPartitionRebalance
             nextNodes.Add(row.NodeId.Value);
             if (row.IsLeader)
             {
-                firstLeftover = row.NodeId;
+                remainingLeader = row.NodeId;
             }
         }
 
@@ -172,13 +172,13 @@ public static class GraphPartitionRebalance
 
         // The leader must sit at index 0, because TryMovePartitionReplicas makes index 0 the
         // leader.
-        if (isLeaderFrom)
+        if (fromWasLeader)
         {
             // Remove takes the first match, which is the only one, as replica nodes are distinct.
             nextNodes.Remove(to);
             nextNodes.Insert(0, to);
         }
-        else if (firstLeftover is { } lead)
+        else if (remainingLeader is { } lead)
         {
             nextNodes.Remove(lead.Value);
             nextNodes.Insert(0, lead.Value);
